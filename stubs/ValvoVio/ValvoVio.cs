@@ -130,7 +130,7 @@ namespace ValvoVio.Client.CGStream
 
         public void Pause(int outputIndex)
         {
-            if (sinks.Any(s => s.Item2 == outputIndex))
+            if (HasOutput(outputIndex))
             {
                 Pause();
             }
@@ -138,7 +138,7 @@ namespace ValvoVio.Client.CGStream
 
         public void Resume(int outputIndex)
         {
-            if (sinks.Any(s => s.Item2 == outputIndex))
+            if (HasOutput(outputIndex))
             {
                 Resume();
             }
@@ -216,6 +216,11 @@ namespace ValvoVio.Client.CGStream
         bool HasSource(int sourceIndex)
         {
             return sourceIndex >= 0 && sourceIndex < sources.Count;
+        }
+
+        bool HasOutput(int outputIndex)
+        {
+            return sinks.Any(s => s.Item2 == outputIndex);
         }
 
         void SetState(TranscodeState newState)
