@@ -64,6 +64,9 @@ namespace CGNet.Tests
             int session = client.CreateTDSession(Input("a.ts", "a"), false);
             List<TranscodeState> seen = new List<TranscodeState>();
             Assert.True(client.RegisterProgressHandler(session, arg => seen.Add(arg.state)));
+            // a second session's handler sees only its own session
+            List<TranscodeState> otherSeen = new List<TranscodeState>();
+            client.RegisterProgressHandler(client.CreateTDSession(Input("b.ts", "b"), false), arg => otherSeen.Add(arg.state));
             client.Pause(session);
             Assert.Equal((int)TranscodeState.STATE_PAUSED, client.GetState(session));
             client.Resume(session);
@@ -79,6 +82,7 @@ namespace CGNet.Tests
                 TranscodeState.STATE_PAUSED, TranscodeState.STATE_RUNNING, TranscodeState.STATE_END,
                 TranscodeState.STATE_PAUSED, TranscodeState.STATE_RUNNING, TranscodeState.STATE_CLOSED
             }, seen);
+            Assert.Empty(otherSeen);
         }
 
         [Fact]

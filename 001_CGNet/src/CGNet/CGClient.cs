@@ -7,7 +7,6 @@ namespace CGNet
 {
     public class CGClient : IDisposable
     {
-        System.Action<TranscodeEventArgs> eventHandler = null;
         // 维护一个当前任务的字典
         Dictionary<int, CGMDI> InputFileDic = new Dictionary<int, CGMDI>();
         public int CreateTDSession(string inputUrl,bool reconncet)
@@ -84,7 +83,7 @@ namespace CGNet
             return 0;
         }
 
-        void TranscodeStateChanged(object sender, TranscodeEventArgs arg)
+        void TranscodeStateChanged(System.Action<TranscodeEventArgs> eventHandler, TranscodeEventArgs arg)
         {
             if (eventHandler!=null)
             {
@@ -102,13 +101,13 @@ namespace CGNet
         }
         public bool RegisterProgressHandler(int sessionId, System.Action<TranscodeEventArgs> eventHandler)
         {
-            this.eventHandler = eventHandler;
             bool bRes = false;
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
 
-                temp.transcodeStateChanged += new TranscodeStateChanged(TranscodeStateChanged);
+                // 每个任务回调到自己的处理函数
+                temp.transcodeStateChanged += new TranscodeStateChanged((sender, arg) => TranscodeStateChanged(eventHandler, arg));
                 bRes = true;
             }
             return bRes;
