@@ -9,13 +9,13 @@ namespace CGNet
     {
         // 维护一个当前任务的字典
         Dictionary<int, CGMDI> InputFileDic = new Dictionary<int, CGMDI>();
-        public int CreateTDSession(string inputUrl,bool reconncet)
+        public int CreateTDSession(string inputUrl,bool reconnect)
         {
             int iRes = 0;
             int returnValue = -1;
             ValvoVio.Client.CGStream.CGMDI cgMDI = new ValvoVio.Client.CGStream.CGMDI();
 
-            iRes = cgMDI.CreateTDSession(inputUrl, reconncet);
+            iRes = cgMDI.CreateTDSession(inputUrl, reconnect);
             if (iRes >= 0)
             {
                 returnValue = GetNewValue();
@@ -27,14 +27,14 @@ namespace CGNet
             
         }
 
-        public int AddNewSource(int sessionId, string newSOurceUrl, bool reconncet)
+        public int AddNewSource(int sessionId, string newSourceUrl, bool reconnect)
         {
             int iRes = -1;
            
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                iRes= temp.AddNewSource(newSOurceUrl, reconncet);
+                iRes= temp.AddNewSource(newSourceUrl, reconnect);
             }
             return iRes;
         }
@@ -198,31 +198,31 @@ namespace CGNet
             }
         }
 
-        public void CloseRender(int sessionId, int sourceIndex, IntPtr windowHanle)
+        public void CloseRender(int sessionId, int sourceIndex, IntPtr windowHandle)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                temp.CloseRender(sourceIndex, windowHanle);
+                temp.CloseRender(sourceIndex, windowHandle);
             }
         }
 
-        public int SaveNewRender(int sessionId, int sourceIndex, IntPtr windowHanle)
+        public int SaveNewRender(int sessionId, int sourceIndex, IntPtr windowHandle)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-               return temp.SaveNewRender(sourceIndex, windowHanle);
+               return temp.SaveNewRender(sourceIndex, windowHandle);
             }
             return -1;
         }
 
-        public void SetVolume(int sessionId, int sourceIndex, IntPtr windowHanle, int value)
+        public void SetVolume(int sessionId, int sourceIndex, IntPtr windowHandle, int value)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                temp.SetVolume(sourceIndex, windowHanle,value);
+                temp.SetVolume(sourceIndex, windowHandle,value);
             }
         }
 
@@ -235,42 +235,42 @@ namespace CGNet
             }
         }
 
-        public void CloseRender(int sessionId,IntPtr windowHanle)
+        public void CloseRender(int sessionId,IntPtr windowHandle)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                temp.CloseRender(windowHanle);
+                temp.CloseRender(windowHandle);
             }
         }
 
-        public int SaveNewRender(int sessionId, IntPtr windowHanle)
+        public int SaveNewRender(int sessionId, IntPtr windowHandle)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                return temp.SaveNewRender(windowHanle);
+                return temp.SaveNewRender(windowHandle);
             }
             return -1;
         }
 
-        public void SetVolume(int sessionId,IntPtr windowHanle, int value)
+        public void SetVolume(int sessionId,IntPtr windowHandle, int value)
         {
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                temp.SetVolume(windowHanle,value);
+                temp.SetVolume(windowHandle,value);
             }
         }
 
 
-        public CGContextArgs GetContext(int sessionId, int soureIndex)
+        public CGContextArgs GetContext(int sessionId, int sourceIndex)
         {
             CGContextArgs cgContext = new CGContextArgs();
             if (InputFileDic.ContainsKey(sessionId))
             {
                 CGMDI temp = InputFileDic[sessionId];
-                return temp.GetContext(soureIndex);
+                return temp.GetContext(sourceIndex);
             }
             return cgContext;
         }
