@@ -11,14 +11,12 @@ namespace CGNet
         Dictionary<int, CGMDI> InputFileDic = new Dictionary<int, CGMDI>();
         public int CreateTDSession(string inputUrl,bool reconnect)
         {
-            int iRes = 0;
-            int returnValue = -1;
-            ValvoVio.Client.CGStream.CGMDI cgMDI = new ValvoVio.Client.CGStream.CGMDI();
+            CGMDI cgMDI = new CGMDI();
 
-            iRes = cgMDI.CreateTDSession(inputUrl, reconnect);
+            int iRes = cgMDI.CreateTDSession(inputUrl, reconnect);
             if (iRes >= 0)
             {
-                returnValue = GetNewValue();
+                int returnValue = GetNewValue();
                 InputFileDic.Add(returnValue,cgMDI);
                 return returnValue;
             }
@@ -107,7 +105,7 @@ namespace CGNet
                 CGMDI temp = InputFileDic[sessionId];
 
                 // 每个任务回调到自己的处理函数
-                temp.transcodeStateChanged += new TranscodeStateChanged((sender, arg) => TranscodeStateChanged(eventHandler, arg));
+                temp.transcodeStateChanged += (sender, arg) => TranscodeStateChanged(eventHandler, arg);
                 bRes = true;
             }
             return bRes;
@@ -173,9 +171,7 @@ namespace CGNet
          
         public static float GetVersion(int sessionId)
         {
-            float fRes = 0;
-            fRes =  CGMDI.GetVersion();
-            return fRes;
+            return CGMDI.GetVersion();
         }
 
         public int GetState(int sessionId)
